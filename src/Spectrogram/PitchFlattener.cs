@@ -1,0 +1,158 @@
+using System;
+using System.Collections.Generic;
+using System.ComponentModel;
+using System.Linq;
+
+using Bvews.Wave;
+
+namespace Spectrogram
+{
+    class PitchFlattener
+    {
+        private BackgroundWorker backgroundWorker;
+
+        public PitchFlattener()
+        {
+            this.backgroundWorker = new BackgroundWorker();
+            this.backgroundWorker.WorkerSupportsCancellation = true;
+            // The argument is not passed on. FlattenPitch receives null options and null sample
+            // arrays.
+            this.backgroundWorker.DoWork += (s, e) =>
+            {
+                Object argument = e.Argument;
+                e.Result = FlattenPitch(null, null, null, this.backgroundWorker, e);
+            };
+            this.backgroundWorker.ProgressChanged += (s, e) => this.ProgressChanged(this, e);
+            this.backgroundWorker.RunWorkerCompleted += (s, e) => this.RunWorkerCompleted(this, e);
+        }
+
+        /// <summary>
+        /// Starting with empty delegates lets the events be raised without a null check.
+        /// </summary>
+        public event ProgressChangedEventHandler ProgressChanged = delegate { };
+        public event RunWorkerCompletedEventHandler RunWorkerCompleted = delegate { };
+
+        public void RunWorkerAsync(Object obj)
+        {
+            // A call made while a run is in progress is ignored rather than queued.
+            if (!this.backgroundWorker.IsBusy)
+            {
+                this.backgroundWorker.RunWorkerAsync(obj);
+            }
+        }
+
+        public void CancelAsync()
+        {
+            if (this.backgroundWorker.IsBusy)
+            {
+                this.backgroundWorker.CancelAsync();
+            }
+        }
+
+        private static Object FlattenPitch(Object options, float[] left, float[] right, BackgroundWorker worker, DoWorkEventArgs e)
+        {
+            float[] positions = GeneratePositions(options, left, right);
+            int length = positions.Length;
+            float[] left2 = new float[length];
+            float[] right2 = new float[length];
+            int quality = 0;
+
+            worker.ReportProgress(0);
+
+            for (int j = 0; j < 100; j++)
+            {
+                if (worker.CancellationPending)
+                {
+                    e.Cancel = true;
+                    e.Result = null;
+                    return null;
+                }
+
+                // aは100分割 bは合成後の波形分割数が100で割り切れない対策
+                int dev = (j < 99 ? length / 100 : positions.Length % 99);
+
+                for (int i = 0; i < dev; i++)
+                {
+                    int k = j * dev + i;
+                    left2[k] = Resample(positions[k], left, quality);
+                    right2[k] = Resample(positions[k], right, quality);
+                }
+                worker.ReportProgress(j + 1);
+            }
+
+            return new float[][] { left2, right2 };
+        }
+
+        private static float[] GeneratePositions(Object options, float[] left, float[] right)
+        {
+            List<float> positions = new List<float>();
+            float startingPitch = 400;
+            float endingPitch = 400;
+
+            float defaultStep = (startingPitch + endingPitch) / 2;
+
+            float position = 0f;
+
+            int max = Math.Min(left.Length, right.Length) - 1;
+
+            do
+            {
+                positions.Add(position);
+                // The step is the average pitch divided by the pitch at the current point,
+                // interpolated linearly along the input. With equal start and end pitch the step
+                // is 1, which copies the input sample by sample.
+                position += defaultStep / (1f * (startingPitch + ((endingPitch - startingPitch) * (position / max))));
+            } while (position < max);
+
+            return positions.ToArray();
+        }
+
+        private static float Resample(float position, float[] wave, int quality)
+        {
+            if (quality <= 0)
+            {
+                return LinearResample(position, wave);
+            }
+            return LanczosResample(position, wave, quality);
+        }
+
+        private static float LinearResample(float position, float[] wave)
+        {
+            int num = (int)position;
+            // This reads wave[num + 1], so a position must be below the last index.
+            // GeneratePositions keeps positions below Min(length) - 1 for this reason.
+            return wave[num] + (wave[num + 1] - wave[num]) * (position - (float)num);
+        }
+
+        public static float LanczosResample(float x, float[] s, int a)
+        {
+            int num = (int)x;
+            // The fractional part of x, which gives the offset between samples for the kernel.
+            double num2 = (double)x % 1.0;
+            double num3 = 0.0;
+            for (int i = 0; i < a * 2; i++)
+            {
+                try
+                {
+                    // The window covers 2a taps, from num - a + 1 to num + a. Taps that fall
+                    // outside the array throw and are skipped, which acts like zero padding at the
+                    // ends.
+                    num3 = num3 + (double)s[num - a + 1 + i] * GetLanczosKernel(num2 - (double)(-a + 1 + i), a);
+                }
+                catch { }
+            }
+            return (float)num3;
+        }
+
+        public static double GetLanczosKernel(double x, int a)
+        {
+            // The kernel's limit at 0 is 1. Without this branch the expression would divide 0 by
+            // 0.
+            if (x == 0.0)
+            {
+                return 1.0;
+            }
+            return (double)a * Math.Sin(x * Math.PI) * Math.Sin(x * Math.PI / (double)a) / Math.Pow(x * Math.PI, 2.0);
+        }
+    }
+}
