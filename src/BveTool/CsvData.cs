@@ -45,10 +45,8 @@ namespace BveTool
 
 		public CsvData(string filepath, string encoding)
 		{
-			this.LoadCsvFile(filepath, encoding);
-			// The culture is set after loading, so dialogs raised from this constructor use the
-			// English texts.
 			this.SetUICulture();
+			this.LoadCsvFile(filepath, encoding);
 		}
 
 		public void LoadCsvFile(string path, string encodingString)

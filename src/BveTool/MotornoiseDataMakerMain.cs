@@ -8,11 +8,7 @@ using System.Text;
 using System.Windows.Forms;
 using MyMath;
 using MyFileIO;
-using MyFileIO.Time;
-using MyFileIO.File;
-using MyFileIO.Csv;
 using MyGraphics;
-using MyStringManager;
 
 namespace BveTool
 {
@@ -216,7 +212,8 @@ namespace BveTool
 				return false;
 			}
 
-			if ( HeaderManager.CheckHeader( path, "Motornoise Data Maker Parameter Table 1.00" ) == "" )
+			encodingString = HeaderManager.CheckHeader( path, "Motornoise Data Maker Parameter Table 1.00" );
+			if ( encodingString == "" )
 			return false;
 
 			CsvData csvData = new CsvData(path, encodingString);
@@ -259,11 +256,11 @@ namespace BveTool
 			else
 			{
 				// Without a large-gear count, it is derived from small teeth times gear ratio and
-				// truncated. For example, 14 × 6.07 = 84.98 gives 84.
-				LargeGearteeth = (int)(csvData.GetIntByLabel("smallgearteeth", 0, 0) * csvData.GetDoubleByLabel("gearratio", 0, 0));
+				// rounded to the nearest tooth. For example, 14 × 6.07 = 84.98 gives 85.
+				LargeGearteeth = (int)Math.Round(csvData.GetIntByLabel("smallgearteeth", 0, 0) * csvData.GetDoubleByLabel("gearratio", 0, 0));
 			}
-			// Only negative counts are replaced. Zero stays zero.
-			if (LargeGearteeth < 0) LargeGearteeth = 99;
+			// A missing, zero or negative count falls back to 99.
+			if (LargeGearteeth <= 0) LargeGearteeth = 99;
 
 			// The default -1 leaves speedFormat as it was. A value of 2 gives "0.00", and 0 gives
 			// whole numbers.

@@ -92,8 +92,6 @@ namespace MyGraphics
 
         public void ChangeSize(int w, int h)
         {
-            // Also makes a fresh Graphics without graphicsTransform, so drawing after a resize is
-            // no longer y-flipped. RateX and RateY are not recomputed either.
             bitmap = new System.Drawing.Bitmap(w, h);
             g = System.Drawing.Graphics.FromImage(bitmap);
 
@@ -123,6 +121,9 @@ namespace MyGraphics
 
             width = w;
             height = h;
+            graphicsTransform();
+            rateX = width / maxX;
+            rateY = height / maxY;
             Draw();
         }
 

@@ -87,29 +87,59 @@ namespace MyGraphics
             return true;
         }
 
+        //CopyToArrayで取った配列上の画素の位置．配列がないか画素が範囲外なら-1
+        private int GetIndex(Point point)
+        {
+            if (this.colorValueArray == null || point.X < 0 || point.X >= this.bitmap.Width || point.Y < 0 || point.Y >= this.bitmap.Height)
+                return -1;
+            return point.Y * Math.Abs(this.bmpData.Stride) + point.X * 4;
+        }
+
         public bool SetPixel(Point point, Color color)
         {
+            int i = GetIndex(point);
+            if (i < 0)
+                return false;
+            colorValueArray[i] = color.B;
+            colorValueArray[i + 1] = color.G;
+            colorValueArray[i + 2] = color.R;
+            colorValueArray[i + 3] = color.A;
             return true;
         }
 
         public bool SetPixel(List<Point> point, List<Color> color)
         {
-            return true;
+            bool result = true;
+            for (int i = 0; i < point.Count; i++)
+                result &= SetPixel(point[i], color[i]);
+            return result;
         }
 
         public Color GetPixel(Point point)
         {
+            int i = GetIndex(point);
+            if (i >= 0)
+                return Color.FromArgb(colorValueArray[i + 3], colorValueArray[i + 2], colorValueArray[i + 1], colorValueArray[i]);
             return Color.Black;
         }
 
         public bool InvertPixel(Point point)
         {
+            // Inverts B, G and R and leaves alpha as it is.
+            int i = GetIndex(point);
+            if (i < 0)
+                return false;
+            for (int j = i; j < i + 3; j++)
+                colorValueArray[j] = (byte)~colorValueArray[j];
             return true;
         }
 
         public bool InvertPixel(List<Point> point)
         {
-            return true;
+            bool result = true;
+            foreach (Point p in point)
+                result &= InvertPixel(p);
+            return result;
         }
 
         public void BitmapDispose()

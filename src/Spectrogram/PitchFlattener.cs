@@ -15,12 +15,12 @@ namespace Spectrogram
         {
             this.backgroundWorker = new BackgroundWorker();
             this.backgroundWorker.WorkerSupportsCancellation = true;
-            // The argument is not passed on. FlattenPitch receives null options and null sample
-            // arrays.
+            this.backgroundWorker.WorkerReportsProgress = true;
+            // The argument is a WaveData. Its first two buffers are the left and right samples.
             this.backgroundWorker.DoWork += (s, e) =>
             {
-                Object argument = e.Argument;
-                e.Result = FlattenPitch(null, null, null, this.backgroundWorker, e);
+                WaveData argument = (WaveData)e.Argument;
+                e.Result = FlattenPitch(null, argument.Buffers[0], argument.Buffers[1], this.backgroundWorker, e);
             };
             this.backgroundWorker.ProgressChanged += (s, e) => this.ProgressChanged(this, e);
             this.backgroundWorker.RunWorkerCompleted += (s, e) => this.RunWorkerCompleted(this, e);
@@ -69,11 +69,11 @@ namespace Spectrogram
                 }
 
                 // aは100分割 bは合成後の波形分割数が100で割り切れない対策
-                int dev = (j < 99 ? length / 100 : positions.Length % 99);
+                int dev = (j < 99 ? length / 100 : length - 99 * (length / 100));
 
                 for (int i = 0; i < dev; i++)
                 {
-                    int k = j * dev + i;
+                    int k = j * (length / 100) + i;
                     left2[k] = Resample(positions[k], left, quality);
                     right2[k] = Resample(positions[k], right, quality);
                 }

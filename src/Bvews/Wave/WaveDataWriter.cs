@@ -93,9 +93,9 @@ namespace Bvews.Wave
 
             // buffers内の最短バッファのサンプル数*8bit単位で何ビットあるかすることで、データ部のバイト数を求める
             int samples = buffers.Min(s => s.Length);
-            // Bytes per channel sample times channels times frames. For example, 2 buffers × 48000
+            // Bytes per channel sample times channels times frames. For example, 2 channels × 48000
             // samples × 16 / 8 gives 192000 bytes. Extra samples in longer buffers are dropped.
-            int dataSize = buffers.Length * samples * format.BitsPerSample / 8;
+            int dataSize = channels * samples * format.BitsPerSample / 8;
 
             // データ部のバイト数をもとにチャンクサイズを決定(4byte + 8byte + 24byte + 8byte + dataSize)
             int chunkSize = dataSize + 36;
