@@ -92,13 +92,14 @@ namespace BveTool
 					using (TextReader tr = new StreamReader(fs, enc))
 					{
 						char delim = '\t';
-						// The comparison is case-sensitive, so any extension other than exactly
-						// ".csv" is read as tab-separated.
-						if (Path.GetExtension(path) == ".csv")
+						// The extension is compared in lower case, as CheckExtension does, so
+						// ".CSV" is comma-separated too; any other extension is read as
+						// tab-separated.
+						if (Path.GetExtension(path).ToLower() == ".csv")
 						{
 							delim = ',';
 						}
-						if (Path.GetExtension(path) == ".txt")
+						if (Path.GetExtension(path).ToLower() == ".txt")
 						{
 							delim = '\t';
 						}
@@ -336,9 +337,10 @@ namespace BveTool
 				for (var j = 0; j < maxRow; j++)
 				{
 					double key, value;
-					// Rows whose first cell is not a number, such as headers, are skipped. A
-					// repeated key keeps the value from the last row.
-					if (double.TryParse(stringTable[j][0], out key) && double.TryParse(stringTable[j][i + 1], out value))
+					// Rows whose first cell is not a number, such as headers, are skipped, and so
+					// are cells past the end of a short row. A repeated key keeps the value from
+					// the last row.
+					if (double.TryParse(ReadString(j, 0), out key) && double.TryParse(ReadString(j, i + 1), out value))
 					{
 						try
 						{

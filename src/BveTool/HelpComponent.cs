@@ -28,7 +28,7 @@ namespace BveTool
             string chmName = Application.StartupPath + Path.DirectorySeparatorChar + Path.GetFileNameWithoutExtension(Application.ExecutablePath) + ".chm";
             if (File.Exists(chmName))
             {
-                Help.ShowHelp(owner, url, HelpNavigator.Topic);
+                Help.ShowHelp(owner, chmName, HelpNavigator.Topic);
             }
             else
             {

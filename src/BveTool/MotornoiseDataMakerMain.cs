@@ -312,6 +312,8 @@ namespace BveTool
 				.OrderBy(elem => elem.GearmeshFrequency)
 				.ToList<MotornoiseParameters>();
 
+			// Nothing usable, e.g. indexes without a positive gearnoisefrequency, fails the load.
+			if (this.motornoiseParametersList.Count == 0) return false;
 			this.maxIndex = this.motornoiseParametersList.Max(elem => elem.Index);
 
 			return true;

@@ -256,6 +256,7 @@ namespace BveTool
             {
                 g.DrawImage(lineBitmap, pos, 0, 1, lineBitmap.Height);
             }
+            lineBitmap.Dispose();
         }
 
         private void DrawHorizontalXorLine(int pos)
@@ -289,6 +290,7 @@ namespace BveTool
             {
                 g.DrawImage(lineBitmap, 0, pos, lineBitmap.Width, 1);
             }
+            lineBitmap.Dispose();
         }
     }
 }

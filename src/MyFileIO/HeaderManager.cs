@@ -24,11 +24,10 @@ namespace MyFileIO
                         if ((line == null) || (file.ReadLine() == null))
                             return "";
                         string[] items;
-                        // The extension compare is case-sensitive here, so ".CSV" is rejected,
-                        // unlike CheckExtension.
-                        if (Path.GetExtension(path) == ".csv")
+                        // The extension is compared in lower case, as CheckExtension does.
+                        if (Path.GetExtension(path).ToLower() == ".csv")
                             items = line.Split(',');
-                        else if (Path.GetExtension(path) == ".txt")
+                        else if (Path.GetExtension(path).ToLower() == ".txt")
                             items = line.Split('\t');
                         else
                             return "";
@@ -99,9 +98,9 @@ namespace MyFileIO
                     if ((line == null) || (file.ReadLine() == null))
                         return System.Text.Encoding.UTF8;
                     string[] items;
-                    if (Path.GetExtension(path) == ".csv")
+                    if (Path.GetExtension(path).ToLower() == ".csv")
                         items = line.Split(',');
-                    else if (Path.GetExtension(path) == ".txt")
+                    else if (Path.GetExtension(path).ToLower() == ".txt")
                         items = line.Split('\t');
                     else
                         return System.Text.Encoding.UTF8;

@@ -92,6 +92,7 @@ namespace MyGraphics
 
         public void ChangeSize(int w, int h)
         {
+            g.Dispose();
             bitmap = new System.Drawing.Bitmap(w, h);
             g = System.Drawing.Graphics.FromImage(bitmap);
 
@@ -155,6 +156,7 @@ namespace MyGraphics
             if (enableCursors)
                 drawCursors();
 
+            gridPen.Dispose(); fontBrush.Dispose(); f.Dispose(); board.Dispose();
             RefleshImage(this, EventArgs.Empty);
             // Draw has just overwritten any inverted cursor line, so the old position is
             // forgotten; otherwise the next DrawCursorLine would invert that column again.
@@ -183,6 +185,7 @@ namespace MyGraphics
             if (enableCursors)
                 newDrawCursors();
 
+            gridPen.Dispose(); fontBrush.Dispose(); f.Dispose(); board.Dispose();
             RefleshImage(this, EventArgs.Empty);
             prevCursorLinePos = int.MinValue;
         }

@@ -23,14 +23,16 @@ namespace MyGraphics
                     }
                 }
 
-                EncoderParameter ep = new EncoderParameter(System.Drawing.Imaging.Encoder.Quality, quality);
-                EncoderParameters eps = new EncoderParameters(1);
-                eps.Param[0] = ep;
+                using (EncoderParameter ep = new EncoderParameter(System.Drawing.Imaging.Encoder.Quality, quality))
+                using (EncoderParameters eps = new EncoderParameters(1))
+                {
+                    eps.Param[0] = ep;
 
-                // If no JPEG encoder turns up, ici stays null, Save throws and false is returned;
-                // any failure gives false rather than throwing.
-                saveImg.Save(path, ici, eps);
-                return true;
+                    // If no JPEG encoder turns up, ici stays null, Save throws and false is returned;
+                    // any failure gives false rather than throwing.
+                    saveImg.Save(path, ici, eps);
+                    return true;
+                }
             }
             catch
             {

@@ -65,7 +65,7 @@ namespace MyGraphics
         //Byte型配列をBitmap型で取れた色のBGRAのバイト配列に合わせる
         public bool CopyBack(byte[] rgbValues)
         {
-            if (this.bitmap == null)
+            if (this.bitmap == null || this.bmpData == null)
                 return false;
 
             // rgbValues must hold at least bytes entries in the locked layout, and must be copied
@@ -78,11 +78,13 @@ namespace MyGraphics
         //ロックを解除する．
         public bool UnLock()
         {
-            if (this.bitmap == null)
+            if (this.bitmap == null || this.bmpData == null)
                 return false;
 
-            // Must follow a Lock; bmpData is what ties the unlock to that lock.
+            // Must follow a Lock; bmpData is what ties the unlock to that lock, and it is
+            // cleared so that copies after the unlock do nothing.
             this.bitmap.UnlockBits(this.bmpData);
+            this.bmpData = null;
 
             return true;
         }
@@ -92,7 +94,7 @@ namespace MyGraphics
         {
             if (this.colorValueArray == null || point.X < 0 || point.X >= this.bitmap.Width || point.Y < 0 || point.Y >= this.bitmap.Height)
                 return -1;
-            return point.Y * Math.Abs(this.bmpData.Stride) + point.X * 4;
+            return point.Y * (this.colorValueArray.Length / this.bitmap.Height) + point.X * 4;
         }
 
         public bool SetPixel(Point point, Color color)

@@ -126,13 +126,14 @@ namespace MotornoiseDataMaker.Tests
         }
 
         [Fact]
-        public void CsvParamsLoad_RefusesWrongHeaderAndExportsNothing()
+        public void CsvParamsLoad_RefusesWrongHeaderOrNoSoundAndExportsNothing()
         {
             MotornoiseDataMakerMain main = new MotornoiseDataMakerMain();
             string path = TestFiles.WriteTable("Some Other Table 1.00:UTF-8", Encoding.UTF8, "soundindex,0", "gearnoisefrequency,400");
             string output = TestFiles.NewPath("out.csv");
 
             Assert.False(main.CsvParamsLoad(path));
+            Assert.False(main.CsvParamsLoad(TestFiles.WriteTable(Header, Encoding.UTF8, "soundindex,0,1", "gearnoisefrequency,0,0")));
 
             Assert.False(main.ExportFreqTable(output));
             Assert.False(main.ExportVolTable(output));

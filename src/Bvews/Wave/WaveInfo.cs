@@ -68,12 +68,13 @@ namespace Bvews.Wave
                             WaveFormat wf = new WaveFormat();
                             ushort formatTag = br.ReadUInt16();
 
-                            // WAVE_FORMAT_EXTENSIBLE is treated as plain PCM, and its sub-format
-                            // GUID is not read. Files holding float data in an extensible header
-                            // are therefore labelled Pcm.
+                            // WAVE_FORMAT_EXTENSIBLE keeps the real format tag in the first two
+                            // bytes of its sub-format GUID, at offset 24 of the fmt body.
                             if (formatTag == 0xFFFE)
                             {
-                                wf.FormatTag = WaveFormatTag.Pcm;
+                                fs.Position = chunk.Position + 24;
+                                wf.FormatTag = (WaveFormatTag)br.ReadUInt16();
+                                fs.Position = chunk.Position + 2;
                             }
                             else
                             {
@@ -96,8 +97,8 @@ namespace Bvews.Wave
                             ChunkData = chunk;
                         }
 
-                        // 次のチャンクへシーク
-                        fs.Seek(chunk.Position + chunk.Size, SeekOrigin.Begin);
+                        // 次のチャンクへシーク。奇数サイズのチャンクの後には1byteのパディングがある
+                        fs.Seek(chunk.Position + chunk.Size + (chunk.Size & 1), SeekOrigin.Begin);
                     }
 
                     // The load counts as successful only when both a fmt chunk and a data chunk
