@@ -488,10 +488,17 @@ namespace BveTool
 		{
 			if (motornoiseParametersList == null || motornoiseParametersList.Count == 0) return false;
 
-			using (StreamWriter sw = new StreamWriter(path))
+			try
 			{
-				sw.Write(CreateSettingText());
-				sw.Close();
+				using (StreamWriter sw = new StreamWriter(path))
+				{
+					sw.Write(CreateSettingText());
+					sw.Close();
+				}
+			}
+			catch
+			{
+				MessageBox.Show("ファイルの保存に失敗しました。");
 			}
 
 			return true;
