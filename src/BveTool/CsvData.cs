@@ -92,14 +92,13 @@ namespace BveTool
 					using (TextReader tr = new StreamReader(fs, enc))
 					{
 						char delim = '\t';
-						// The extension is compared in lower case, as CheckExtension does, so
-						// ".CSV" is comma-separated too; any other extension is read as
-						// tab-separated.
-						if (Path.GetExtension(path).ToLower() == ".csv")
+						// CheckExtension compares in lower case, so ".CSV" is comma-separated too;
+						// any other extension is read as tab-separated.
+						if (MyFileIO.FilePathManager.CheckExtension(path, ".csv"))
 						{
 							delim = ',';
 						}
-						if (Path.GetExtension(path).ToLower() == ".txt")
+						if (MyFileIO.FilePathManager.CheckExtension(path, ".txt"))
 						{
 							delim = '\t';
 						}

@@ -24,10 +24,10 @@ namespace MyFileIO
                         if ((line == null) || (file.ReadLine() == null))
                             return "";
                         string[] items;
-                        // The extension is compared in lower case, as CheckExtension does.
-                        if (Path.GetExtension(path).ToLower() == ".csv")
+                        // The extension is compared in lower case by CheckExtension.
+                        if (FilePathManager.CheckExtension(path, ".csv"))
                             items = line.Split(',');
-                        else if (Path.GetExtension(path).ToLower() == ".txt")
+                        else if (FilePathManager.CheckExtension(path, ".txt"))
                             items = line.Split('\t');
                         else
                             return "";
@@ -98,9 +98,9 @@ namespace MyFileIO
                     if ((line == null) || (file.ReadLine() == null))
                         return System.Text.Encoding.UTF8;
                     string[] items;
-                    if (Path.GetExtension(path).ToLower() == ".csv")
+                    if (FilePathManager.CheckExtension(path, ".csv"))
                         items = line.Split(',');
-                    else if (Path.GetExtension(path).ToLower() == ".txt")
+                    else if (FilePathManager.CheckExtension(path, ".txt"))
                         items = line.Split('\t');
                     else
                         return System.Text.Encoding.UTF8;
