@@ -69,9 +69,9 @@ namespace Spectrogram
                 }
 
                 // aは100分割 bは合成後の波形分割数が100で割り切れない対策
-                int dev = (j < 99 ? length / 100 : length - 99 * (length / 100));
+                int chunkLength = (j < 99 ? length / 100 : length - 99 * (length / 100));
 
-                for (int i = 0; i < dev; i++)
+                for (int i = 0; i < chunkLength; i++)
                 {
                     int k = j * (length / 100) + i;
                     left2[k] = Resample(positions[k], left, quality);
@@ -101,7 +101,7 @@ namespace Spectrogram
                 // The step is the average pitch divided by the pitch at the current point,
                 // interpolated linearly along the input. With equal start and end pitch the step
                 // is 1, which copies the input sample by sample.
-                position += defaultStep / (1f * (startingPitch + ((endingPitch - startingPitch) * (position / max))));
+                position += defaultStep / (startingPitch + ((endingPitch - startingPitch) * (position / max)));
             } while (position < max);
 
             return positions.ToArray();
@@ -118,30 +118,30 @@ namespace Spectrogram
 
         private static float LinearResample(float position, float[] wave)
         {
-            int num = (int)position;
-            // This reads wave[num + 1], so a position must be below the last index.
+            int index = (int)position;
+            // This reads wave[index + 1], so a position must be below the last index.
             // GeneratePositions keeps positions below Min(length) - 1 for this reason.
-            return wave[num] + (wave[num + 1] - wave[num]) * (position - (float)num);
+            return wave[index] + (wave[index + 1] - wave[index]) * (position - index);
         }
 
         public static float LanczosResample(float x, float[] s, int a)
         {
-            int num = (int)x;
+            int index = (int)x;
             // The fractional part of x, which gives the offset between samples for the kernel.
-            double num2 = (double)x % 1.0;
-            double num3 = 0.0;
+            double fraction = x % 1.0;
+            double sum = 0.0;
             for (int i = 0; i < a * 2; i++)
             {
                 try
                 {
-                    // The window covers 2a taps, from num - a + 1 to num + a. Taps that fall
+                    // The window covers 2a taps, from index - a + 1 to index + a. Taps that fall
                     // outside the array throw and are skipped, which acts like zero padding at the
                     // ends.
-                    num3 = num3 + (double)s[num - a + 1 + i] * GetLanczosKernel(num2 - (double)(-a + 1 + i), a);
+                    sum = sum + s[index - a + 1 + i] * GetLanczosKernel(fraction - (-a + 1 + i), a);
                 }
                 catch { }
             }
-            return (float)num3;
+            return (float)sum;
         }
 
         public static double GetLanczosKernel(double x, int a)
@@ -152,7 +152,7 @@ namespace Spectrogram
             {
                 return 1.0;
             }
-            return (double)a * Math.Sin(x * Math.PI) * Math.Sin(x * Math.PI / (double)a) / Math.Pow(x * Math.PI, 2.0);
+            return a * Math.Sin(x * Math.PI) * Math.Sin(x * Math.PI / a) / Math.Pow(x * Math.PI, 2.0);
         }
     }
 }
