@@ -87,8 +87,7 @@ namespace Bvews.Wave
             // fmtチャンクの確保
             WaveFormat format = info.WaveFormat;
 
-            short channels;
-            channels = format.Channels;
+            short channels = format.Channels;
             format.Channels = channels;
 
             // buffers内の最短バッファのサンプル数*8bit単位で何ビットあるかすることで、データ部のバイト数を求める
@@ -166,13 +165,13 @@ namespace Bvews.Wave
             // results, so 0.0 becomes 128, 1.0 becomes 256 and is clamped to 255, and -1.0 becomes
             // 0.
             int val = (int)(sample * 128f + 128f + 0.5);
-            if (val < 0)
+            if (val < byte.MinValue)
             {
-                bw.Write((byte)0);
+                bw.Write(byte.MinValue);
             }
-            else if (val > 255)
+            else if (val > byte.MaxValue)
             {
-                bw.Write((byte)255);
+                bw.Write(byte.MaxValue);
             }
             else
             {
@@ -190,13 +189,13 @@ namespace Bvews.Wave
             // Full scale is ±32768. An input of 1.0 gives 32768, which is clamped to 32767, and
             // -1.0 gives -32768 exactly.
             int val = (int)(sample * 32768f + 0.5);
-            if (val < -32768)
+            if (val < short.MinValue)
             {
-                bw.Write((short)(-32768));
+                bw.Write(short.MinValue);
             }
-            else if (val > 32767)
+            else if (val > short.MaxValue)
             {
-                bw.Write((short)(32767));
+                bw.Write(short.MaxValue);
             }
             else
             {
@@ -214,15 +213,15 @@ namespace Bvews.Wave
             int val = (int)(sample * 8388608f + 0.5);
             if (val < -8388608)
             {
-                Write(bw, -8388608);
+                WriteInt24(bw, -8388608);
             }
             else if (val > 8388607)
             {
-                Write(bw, 8388607);
+                WriteInt24(bw, 8388607);
             }
             else
             {
-                Write(bw, val);
+                WriteInt24(bw, val);
             }
         }
 
@@ -231,13 +230,10 @@ namespace Bvews.Wave
         /// is the lowest byte, and the short from sample &gt;&gt; 8 holds the middle and high bytes
         /// and keeps the sign. For example, -1 (0xFFFFFF) is written as FF FF FF.
         /// </summary>
-        private void Write(BinaryWriter bw, int sample)
+        private void WriteInt24(BinaryWriter bw, int sample)
         {
-            byte byte1;
-            short byte23;
-
-            byte1 = (byte)(sample & 0xFF);
-            byte23 = (short)(sample >> 8);
+            byte byte1 = (byte)(sample & 0xFF);
+            short byte23 = (short)(sample >> 8);
 
             bw.Write(byte1);
             bw.Write(byte23);

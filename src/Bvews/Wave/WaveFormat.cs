@@ -60,7 +60,7 @@ namespace Bvews.Wave
         {
             // The channels and bits setters recompute blockAlign and the average bytes per second,
             // so the defaults end up with a BlockAlign of 2 and 96000 bytes per second.
-            this.FormatTag = Wave.WaveFormatTag.Pcm;
+            this.FormatTag = WaveFormatTag.Pcm;
             this.Channels = 1;
             this.SampleRate = 48000;
             this.BitsPerSample = 16;
