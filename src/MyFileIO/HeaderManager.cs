@@ -96,14 +96,14 @@ namespace MyFileIO
                 {
                     string line = file.ReadLine();
                     if ((line == null) || (file.ReadLine() == null))
-                        return System.Text.Encoding.UTF8;
+                        return Encoding.UTF8;
                     string[] items;
                     if (FilePathManager.CheckExtension(path, ".csv"))
                         items = line.Split(',');
                     else if (FilePathManager.CheckExtension(path, ".txt"))
                         items = line.Split('\t');
                     else
-                        return System.Text.Encoding.UTF8;
+                        return Encoding.UTF8;
 
                     string[] item;
                     try
@@ -112,7 +112,7 @@ namespace MyFileIO
                     }
                     catch
                     {
-                        return System.Text.Encoding.UTF8;
+                        return Encoding.UTF8;
                     }
 
                     try
@@ -121,15 +121,15 @@ namespace MyFileIO
                     }
                     catch (IndexOutOfRangeException)
                     {
-                        return System.Text.Encoding.UTF8;
+                        return Encoding.UTF8;
                     }
                     catch (ArgumentException)
                     {
-                        return System.Text.Encoding.UTF8;
+                        return Encoding.UTF8;
                     }
                     catch (Exception)
                     {
-                        return System.Text.Encoding.UTF8;
+                        return Encoding.UTF8;
                     }
                     // Looks the name up a second time; the earlier call only checks that it
                     // resolves.
@@ -138,7 +138,7 @@ namespace MyFileIO
             }
             catch
             {
-                return System.Text.Encoding.UTF8;
+                return Encoding.UTF8;
             }
         }
     }
