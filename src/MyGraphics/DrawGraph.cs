@@ -85,7 +85,7 @@ namespace MyGraphics
 
             // An empty handler keeps RefleshImage from being null, so Draw can raise it without a
             // null check.
-            RefleshImage += (param0, param1) => { };
+            RefleshImage += (sender, e) => { };
 
             graphicsTransform();
         }
