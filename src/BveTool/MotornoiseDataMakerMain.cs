@@ -186,8 +186,8 @@ namespace BveTool
 			{
 				// Bin i spans half a semitone on each side of 440·2^(i/12). For i = 0 that is
 				// about 427.5 up to 452.9.
-				double freqMin = 440 * Math.Pow(2, ((2 * i - 1)) / 24.0);
-				double freqMax = 440 * Math.Pow(2, ((2 * i + 1)) / 24.0);
+				double freqMin = 440 * Math.Pow(2, (2 * i - 1) / 24.0);
+				double freqMax = 440 * Math.Pow(2, (2 * i + 1) / 24.0);
 				if (freq > freqMin && freq <= freqMax)
 				{
 					return tones[i];

@@ -36,8 +36,7 @@ namespace MyFileIO
         {
             // Returns null when the drop carries no file list; callers should have passed
             // FileListDragEnter first.
-            string[] files = (string[])e.Data.GetData(DataFormats.FileDrop);
-            return files;
+            return (string[])e.Data.GetData(DataFormats.FileDrop);
         }
 
         //拡張子が引数と一致するファイルがあるかどうか
