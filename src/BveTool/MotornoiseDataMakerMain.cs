@@ -578,14 +578,14 @@ namespace BveTool
 			return true;
 		}
 
-		private List<List<string>> createFreqStringTable(int rowCount)
+		private List<List<string>> createFreqStringTable(int columnCount)
 		{
 			var strList = new List<List<string>>();
 
 			// Two rows: at speed 0 every pitch is 0, and at the reference speed each index gets
 			// its pitch. Indices without a sound get 0.
 			var rowList = new List<string>();
-			for (int i = 0; i < rowCount; i++)
+			for (int i = 0; i < columnCount; i++)
 			{
 				rowList.Add("0");
 			}
@@ -593,7 +593,7 @@ namespace BveTool
 
 
 			rowList = new List<string>();
-			for (int i = 0; i < rowCount; i++)
+			for (int i = 0; i < columnCount; i++)
 			{
 				if (i == 0)
 				{
@@ -617,7 +617,7 @@ namespace BveTool
 			return strList;
 		}
 
-		private List<List<string>> createVolStringTable(int rowCount)
+		private List<List<string>> createVolStringTable(int columnCount)
 		{
 			var strList = new List<List<string>>();
 
@@ -627,7 +627,7 @@ namespace BveTool
 			// empty.
 			for (int i = 0; i < motornoiseParametersList.Count + 1; i++)
 			{
-				rowList = new string[rowCount].ToList<string>();
+				rowList = new string[columnCount].ToList<string>();
 
 				if (i == 0)
 				{
@@ -693,6 +693,6 @@ namespace BveTool
 			return dg.GetCoordinateString(e, "0.00", "0.000");
 		}
 		
-		private delegate List<List<string>> getStringTable(int rowCount);
+		private delegate List<List<string>> getStringTable(int columnCount);
 	}
 }
