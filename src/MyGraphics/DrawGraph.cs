@@ -275,7 +275,7 @@ namespace MyGraphics
         void drawCursors()
         {
             if (cursorPens != null && cursors != null)
-                for (int i = 0; i < Math.Min(cursorPens.Count, cursorPens.Count); i++)
+                for (int i = 0; i < Math.Min(cursorPens.Count, cursors.Count); i++)
                 {
                     for (int j = 0; j < cursors[i].Length; j++)
                     {
